@@ -20,9 +20,9 @@ public sealed class SoundSampleMod : Mod
     {
         int pass = 0, fail = 0;
 
-        var modDir = Path.Combine(Context.Info.Directory, "assets");
-        var manifestPath = Path.Combine(modDir, "assets.json");
-        var audioPath = Path.Combine(modDir, "cooked", "audio.json");
+        var assetsDir = Path.Combine(Context.Info.Directory, "assets");
+        var manifestPath = Path.Combine(assetsDir, "assets.json");
+        var audioPath = Path.Combine(assetsDir, "cooked", "audio.json");
         if (!File.Exists(audioPath))
         {
             Log.Warn("SoundSample: assets/cooked/audio.json missing: run build-assets.sh before deploying");
@@ -79,7 +79,7 @@ public sealed class SoundSampleMod : Mod
             {
                 var g = it.Value.GetProperty("guid").GetString()!;
                 var served = Assets.ReadResource(new AssetKey(Guid.Parse(g), "keen::VoiceoverResource"));
-                var cooked = File.ReadAllBytes(Path.Combine(modDir, "cooked", "sound", it.Name + ".vo.bin"));
+                var cooked = File.ReadAllBytes(Path.Combine(assetsDir, "cooked", "sound", it.Name + ".vo.bin"));
                 // A null result from the service counts as a failure instead of throwing.
                 Check(served != null && served.AsSpan().SequenceEqual(cooked), $"kiln.assets serves voiceover {it.Name} as cooked");
             }
