@@ -62,8 +62,8 @@ public sealed class SoundSampleMod : Mod
             }
         }
 
-        var vo = root.GetProperty("voiceovers").GetProperty("greeting").GetProperty("languages");
-        Check(vo.GetProperty("fr").GetProperty("fallbackOf").GetString() == "en",
+        var greetingLangs = root.GetProperty("voiceovers").GetProperty("greeting").GetProperty("languages");
+        Check(greetingLangs.GetProperty("fr").GetProperty("fallbackOf").GetString() == "en",
               "greeting: fr slot filled from en (fallback)");
         var narr = root.GetProperty("voiceovers").GetProperty("narration_intro");
         var narrLangs = narr.GetProperty("languages");
